@@ -6,6 +6,7 @@ namespace DaoTrinityBoss;
 /// <summary>
 /// 祭祀加价：挑战模式里在 CardInfo.BloodCost 这一个属性上统一加上 DaoProgress.SacrificeBonus。
 /// </summary>
+[HarmonyPatch]
 public static class DaoCostPatch
 {
     [HarmonyPatch(typeof(CardInfo), "get_BloodCost")]

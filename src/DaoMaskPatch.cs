@@ -9,6 +9,7 @@ namespace DaoTrinityBoss;
 /// 把 LeshyMaskOrbiter 转出来的那排面具换成 3D 模型，
 /// 按父物体的 lossyScale.y 换算，统一缩到同一高度。
 /// </summary>
+[HarmonyPatch]
 public static class DaoMaskPatch
 {
     private static readonly string[] ModelFiles =
