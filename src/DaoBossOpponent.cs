@@ -86,7 +86,7 @@ public class DaoBossOpponent : Part1BossOpponent
 
         var plan = EncounterBuilder.BuildOpponentTurnPlan(Blueprint, difficulty, false);
         ReplaceAndAppendTurnPlan(plan);
-        QueueNewCards(true, true);
+        yield return QueueNewCards(true, true);
         yield return new WaitForSeconds(0.4f);
     }
 }
