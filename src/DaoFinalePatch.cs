@@ -8,8 +8,19 @@ namespace DaoTrinityBoss;
 /// <summary>
 /// 挑战模式里的原版终局首领改由天道的台词与阶段接管。
 /// </summary>
+[HarmonyPatch]
 public static class DaoFinalePatch
 {
+    // Invoking __originalMethod runs the patched method, so the prefixes let that one call through.
+    private static bool callingOriginal;
+
+    private static IEnumerator CallOriginal(MethodBase original, object self, object[] args)
+    {
+        callingOriginal = true;
+        try { return original.Invoke(self, args) as IEnumerator; }
+        finally { callingOriginal = false; }
+    }
+
     private static bool IsFinale(LeshyBossOpponent instance)
     {
         // True for every LeshyBossOpponent in a challenge run.
@@ -37,7 +48,7 @@ public static class DaoFinalePatch
     [HarmonyPrefix]
     public static bool Intro(LeshyBossOpponent __instance, EncounterData encounter, MethodBase __originalMethod, ref IEnumerator __result)
     {
-        if (!IsFinale(__instance)) return true;
+        if (callingOriginal || !IsFinale(__instance)) return true;
         // Finale progress is set before any intro step runs.
         DaoProgress.BeginBoss(3);
         __result = WrapIntro(__instance, encounter, __originalMethod);
@@ -47,7 +58,7 @@ public static class DaoFinalePatch
 
     private static IEnumerator WrapIntro(LeshyBossOpponent self, EncounterData encounter, MethodBase original)
     {
-        IEnumerator inner = original.Invoke(self, new object[] { encounter }) as IEnumerator;
+        IEnumerator inner = CallOriginal(original, self, new object[] { encounter });
         if (inner != null) yield return inner;
         // The fourth intro plays after the inner enumerator finishes, then the current phase
         // begins.
@@ -59,14 +70,14 @@ public static class DaoFinalePatch
     [HarmonyPrefix]
     public static bool NewPhase(LeshyBossOpponent __instance, MethodBase __originalMethod, ref IEnumerator __result)
     {
-        if (!IsFinale(__instance)) return true;
+        if (callingOriginal || !IsFinale(__instance)) return true;
         __result = WrapNewPhase(__instance, __originalMethod);
         return false;
     }
 
     private static IEnumerator WrapNewPhase(LeshyBossOpponent self, MethodBase original)
     {
-        IEnumerator inner = original.Invoke(self, null) as IEnumerator;
+        IEnumerator inner = CallOriginal(original, self, null);
         if (inner != null) yield return inner;
         // As in the regional boss, a phase begins only when AdvancePhase reports one.
         if (DaoProgress.AdvancePhase())
@@ -78,14 +89,14 @@ public static class DaoFinalePatch
     public static bool PlayerUpkeep(LeshyBattleSequencer __instance, MethodBase __originalMethod, ref IEnumerator __result)
     {
         // This checks DaoProgress.IsFinale rather than the opponent instance.
-        if (!SaveFile.IsAscension || !DaoProgress.IsFinale) return true;
+        if (callingOriginal || !SaveFile.IsAscension || !DaoProgress.IsFinale) return true;
         __result = WrapUpkeep(__instance, __originalMethod);
         return false;
     }
 
     private static IEnumerator WrapUpkeep(LeshyBattleSequencer self, MethodBase original)
     {
-        IEnumerator inner = original.Invoke(self, null) as IEnumerator;
+        IEnumerator inner = CallOriginal(original, self, null);
         if (inner != null) yield return inner;
         // Here turns are counted at player upkeep. The regional boss counts them at player turn
         // end.
