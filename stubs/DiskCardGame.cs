@@ -119,8 +119,6 @@ namespace DiskCardGame
     {
         public PlayableCard Card { get; internal set; }
         public CardSlot opposingSlot;
-        public bool IsPlayerSlot;
-        public int Index;
     }
 
     public class BoardManager
@@ -133,8 +131,8 @@ namespace DiskCardGame
         {
             for (int i = 0; i < lanes; i++)
             {
-                var player = new CardSlot { IsPlayerSlot = true, Index = i };
-                var opponent = new CardSlot { Index = i, opposingSlot = player };
+                var player = new CardSlot();
+                var opponent = new CardSlot { opposingSlot = player };
                 player.opposingSlot = opponent;
                 playerSlots.Add(player);
                 opponentSlots.Add(opponent);
