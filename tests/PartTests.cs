@@ -16,14 +16,17 @@ public class PartTests
     {
         DaoProgress.BeginBoss(-2);
         Assert.Equal((0, 1), (DaoProgress.BossIndex, DaoProgress.PhaseIndex));
-        DaoProgress.BeginBoss(9);
-        Assert.Equal((3, 7), (DaoProgress.BossIndex, DaoProgress.PhaseIndex));
-
         DaoProgress.BeginBoss(1);
         Assert.True(DaoProgress.AdvancePhase());
         DaoProgress.TurnsInPhase = 5;
         Assert.False(DaoProgress.AdvancePhase());
         Assert.Equal((4, 5), (DaoProgress.PhaseIndex, DaoProgress.TurnsInPhase));
+
+        DaoProgress.BeginBoss(9);
+        Assert.Equal((3, 7), (DaoProgress.BossIndex, DaoProgress.PhaseIndex));
+        Assert.True(DaoProgress.AdvancePhase() && DaoProgress.AdvancePhase());
+        Assert.False(DaoProgress.AdvancePhase());
+        Assert.Equal(9, DaoProgress.PhaseIndex);
     }
 
     [Theory]
