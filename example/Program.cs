@@ -9,21 +9,15 @@ using InscryptionAPI.Regions;
 using UnityEngine;
 
 int tier = args.Length > 0 ? int.Parse(args[0]) : 0;
-SaveFile.IsAscension = args.Contains("challenge");
 
 // The loader: the plug-in class on a GameObject, so its Awake runs.
 new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
-// The game: a run of that region tier with a small deck, a hand, and a board of four lanes.
-RunState.Run = new RunState { regionTier = tier };
+// The game: a run of that region tier, in challenge mode or not, with a small deck, a hand, and a
+// board of four lanes.
+BattleScene.Load(tier, args.Contains("challenge"));
 foreach (string name in new[] { "Sparrow", "Wolf", "Bullfrog", "Raven", "Grizzly", "Squirrel" })
     RunState.Run.playerDeck.Cards.Add(CardLoader.GetCardByName(name));
-BoardManager.Instance = new BoardManager(4);
-PlayerHand.Instance = new PlayerHand();
-TurnManager.Instance = new TurnManager();
-GameFlowManager.Instance = new GameFlowManager();
-TextDisplayer.Instance = new TextDisplayer();
-LeshyAnimationController.Instance = new LeshyAnimationController();
 new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0f, 6f, -8f);
 foreach (CardInfo card in RunState.Run.playerDeck.Cards.Take(3)) PlayerHand.Instance.AddCardToHand((CardInfo)card.Clone());
 

@@ -199,6 +199,23 @@ namespace DiskCardGame
         public static bool IsAscension { get; set; }
     }
 
+    /// <summary>The game's battle scene, which the host loads: a new run of that region tier, a board
+    /// of four lanes, a hand, and the battle's managers.</summary>
+    public static class BattleScene
+    {
+        public static void Load(int regionTier, bool challenge)
+        {
+            SaveFile.IsAscension = challenge;
+            RunState.Run = new RunState { regionTier = regionTier };
+            BoardManager.Instance = new BoardManager(4);
+            PlayerHand.Instance = new PlayerHand();
+            TurnManager.Instance = new TurnManager();
+            GameFlowManager.Instance = new GameFlowManager();
+            TextDisplayer.Instance = new TextDisplayer();
+            LeshyAnimationController.Instance = new LeshyAnimationController();
+        }
+    }
+
     public class CardBattleNodeData
     {
         public int difficulty;

@@ -22,14 +22,7 @@ public static class Game
 
     public static void Start(int tier = 0, bool challenge = false)
     {
-        SaveFile.IsAscension = challenge;
-        RunState.Run = new RunState { regionTier = tier };
-        BoardManager.Instance = new BoardManager(4);
-        PlayerHand.Instance = new PlayerHand();
-        TurnManager.Instance = new TurnManager();
-        GameFlowManager.Instance = new GameFlowManager();
-        TextDisplayer.Instance = new TextDisplayer();
-        LeshyAnimationController.Instance = new LeshyAnimationController();
+        BattleScene.Load(tier, challenge);
         DaoProgress.BeginBoss(tier);
     }
 
