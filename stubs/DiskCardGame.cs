@@ -460,7 +460,8 @@ namespace DiskCardGame
         public bool MaskShown { get; private set; }
 
         /// <summary>A custom mask is worn as the API library does: an instance of its registered prefab,
-        /// with its behaviour added and initialized. The game's own masks have no prefab here.</summary>
+        /// with its behaviour added and initialized. The game's own masks are not worn here: their prefab is a
+        /// placeholder that only serves to measure them.</summary>
         public void PutOnMask(Mask mask, bool skipTransition)
         {
             if (CurrentMask != null) UnityEngine.Object.Destroy(CurrentMask);

@@ -197,10 +197,26 @@ namespace InscryptionAPI.Masks
         public enum ModelType { FlatMask }
 
         public static readonly LeshyAnimationController.Mask NoMask = GuidManager.GetEnumValue<LeshyAnimationController.Mask>("cyantist.inscryption.api", "NoMask");
-        /// <summary>The game's own masks: their prefabs are the game's resources, which are not here.</summary>
-        public static readonly List<CustomMask> BaseMasks = new List<CustomMask>();
+        /// <summary>The game's own masks, one for each of its mask values, all of the flat model type.</summary>
+        public static readonly List<CustomMask> BaseMasks = Enum.GetValues(typeof(LeshyAnimationController.Mask)).Cast<LeshyAnimationController.Mask>()
+            .Select(m => new CustomMask { ID = m, Name = m.ToString(), ModelType = ModelType.FlatMask }).ToList();
         public static readonly List<CustomMask> CustomMasks = new List<CustomMask>();
-        public static readonly Dictionary<ModelType, ResourceLookup> TypeToPrefabLookup = new Dictionary<ModelType, ResourceLookup>();
+        public static readonly Dictionary<ModelType, ResourceLookup> TypeToPrefabLookup = new Dictionary<ModelType, ResourceLookup>
+        {
+            [ModelType.FlatMask] = FlatMaskPlaceholder(),
+        };
+
+        /// <summary>Blank placeholder for the game's own mask prefab, whose art can't be had here: an
+        /// inactive quad, 0.8 high.</summary>
+        private static ResourceLookup FlatMaskPlaceholder()
+        {
+            GameObject prefab = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            prefab.SetActive(false);
+            prefab.transform.localScale = Vector3.one * 0.8f;
+            var lookup = new ResourceLookup();
+            lookup.FromPrefab(prefab);
+            return lookup;
+        }
 
         public static ModelType RegisterPrefab(string guid, string name, ResourceLookup prefab)
         {

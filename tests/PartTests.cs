@@ -44,7 +44,7 @@ public class PartTests
         Assert.Equal(3, sprites.Length);
         Assert.All(sprites, s => Assert.Equal(!challenge, s.enabled));
         Assert.Equal(challenge ? 3 : 0, models.Length);
-        Assert.All(models, m => Assert.Equal(DaoMasks.ReferenceHeight, m.transform.lossyScale.y * m.sharedMesh.bounds.size.y, 4));
+        Assert.All(models, m => Assert.Equal(0.8f, m.transform.lossyScale.y * m.sharedMesh.bounds.size.y, 4));
     }
 
     [Fact]
