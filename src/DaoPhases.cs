@@ -67,8 +67,10 @@ namespace DaoTrinityBoss
                     if (turn % 2 == 0) yield return CopyStrongestToOpponent();
                     break;
                 case 6:
-                    // A new rule is picked on even turns. Before the first pick the index is -1,
-                    // so on turn 1 nothing is checked.
+                    // This turn's plays are checked against the rule announced before them, then a
+                    // new rule is picked on even turns. Before the first pick the index is -1, so on
+                    // turns 1 and 2 nothing is checked.
+                    bool violated = DaoProgress.RandomRuleIndex >= 0 && RuleViolated();
                     if (turn % 2 == 0)
                     {
                         ChooseRule();
@@ -76,7 +78,7 @@ namespace DaoTrinityBoss
                     }
                     // The sacrifice bonus grows on turns 3, 6, 9...
                     if (turn % 3 == 0) DaoProgress.SacrificeBonus++;
-                    if (DaoProgress.RandomRuleIndex >= 0 && RuleViolated())
+                    if (violated)
                     {
                         yield return DaoDialogue.SayRaw("你违逆了天道。");
                         yield return LoseBattle();
@@ -313,6 +315,10 @@ namespace DaoTrinityBoss
             PlayableCard target = eligible[Rng.Next(eligible.Count)];
             Ability removed = target.Info.Abilities[Rng.Next(target.Info.Abilities.Count)];
             if (target.TriggerHandler != null) target.TriggerHandler.RemoveAbility(removed);
+            // The card gets its own copy of its info without the sigil, so the deck keeps it.
+            CardInfo info = (CardInfo)target.Info.Clone();
+            info.abilities.Remove(removed);
+            target.SetInfo(info);
             yield return new WaitForSeconds(0.2f);
         }
 

@@ -94,6 +94,7 @@ namespace DiskCardGame
         }
 
         public void AddTemporaryMod(CardModificationInfo mod) => TemporaryMods.Add(mod);
+        public void SetInfo(CardInfo info) => Info = info;
 
         /// <summary>The card leaves its slot and the table.</summary>
         public IEnumerator Die(bool wasSacrifice, PlayableCard killer = null, bool playSound = true)

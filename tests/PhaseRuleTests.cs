@@ -75,7 +75,7 @@ public class PhaseRuleTests
     }
 
     [Fact]
-    public void Phase6PicksRulesOnEvenTurnsRaisesTheBonusAndABrokenRuleLoses()
+    public void Phase6PicksRulesOnEvenTurnsRaisesTheBonusAndABrokenRuleLosesOnlyAfterItIsAnnounced()
     {
         // Two strong, costly cards played and three on the board break every rule.
         var strong = new CardInfo { name = "Strong", baseAttack = 5, baseHealth = 5, cost = 3 };
@@ -85,12 +85,12 @@ public class PhaseRuleTests
         DaoProgress.AdvancePhase();
 
         TurnEnd(6, 1);
-        Assert.False(GameFlowManager.Instance.BattleLost);
         TurnEnd(6, 2);
         Assert.StartsWith("天道降律：", Game.Shown[0]);
-        Assert.True(GameFlowManager.Instance.BattleLost);
+        Assert.False(GameFlowManager.Instance.BattleLost);
         Assert.Equal(0, DaoProgress.SacrificeBonus);
         TurnEnd(6, 3);
+        Assert.True(GameFlowManager.Instance.BattleLost);
         Assert.Equal(1, DaoProgress.SacrificeBonus);
     }
 
@@ -120,7 +120,7 @@ public class PhaseRuleTests
         TurnEnd(8, 1);
         Assert.Equal((Ability.Flying, 1), (sparrow.TriggerHandler.Abilities.Single(), DaoProgress.SacrificeBonus));
         TurnEnd(8, 2);
-        Assert.Equal((0, 2), (sparrow.TriggerHandler.Abilities.Count, DaoProgress.SacrificeBonus));
+        Assert.Equal((0, 0, 2), (sparrow.TriggerHandler.Abilities.Count, sparrow.Info.Abilities.Count, DaoProgress.SacrificeBonus));
     }
 
     [Fact]
