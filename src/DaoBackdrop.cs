@@ -48,7 +48,13 @@ public static class DaoBackdrop
 
     public static void Hide()
     {
-        if (current != null) Object.Destroy(current);
+        if (current != null)
+        {
+            // Show made the material and its texture for this quad alone, so they go with it.
+            Material material = current.GetComponent<MeshRenderer>().sharedMaterial;
+            if (material != null) { Object.Destroy(material.mainTexture); Object.Destroy(material); }
+            Object.Destroy(current);
+        }
         current = null;
     }
 }
