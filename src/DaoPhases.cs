@@ -199,7 +199,6 @@ namespace DaoTrinityBoss
                 yield break;
             }
 
-            BoardManager board = BoardManager.Instance;
             for (int i = 0; i < clocks.Count; i++)
             {
                 PlayableCard clock = clocks[i];
