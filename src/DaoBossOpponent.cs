@@ -42,7 +42,7 @@ public class DaoBossOpponent : Part1BossOpponent
         ID = OpponentManager.Add("DaoTrinityBoss", "DaoTrinity", DaoBossSequencer.ID, typeof(DaoBossOpponent), icons).Id;
 
         // 三个基础区域的首领都换成天道。
-        for (int i = 0; i < 3 && i < RegionManager.BaseGameRegions.Count; i++)
+        for (int i = 0; i < DaoProgress.NormalBossCount && i < RegionManager.BaseGameRegions.Count; i++)
         {
             RegionData region = RegionManager.BaseGameRegions[i];
             if (region.bosses == null) region.bosses = new List<Opponent.Type>();

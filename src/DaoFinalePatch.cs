@@ -50,7 +50,7 @@ public static class DaoFinalePatch
     {
         if (callingOriginal || !IsFinale(__instance)) return true;
         // Finale progress is set before any intro step runs.
-        DaoProgress.BeginBoss(3);
+        DaoProgress.BeginBoss(DaoProgress.NormalBossCount);
         __result = WrapIntro(__instance, encounter, __originalMethod);
         // Returning false means the caller receives the wrapper enumerator instead.
         return false;
