@@ -26,7 +26,7 @@ namespace DaoTrinityBoss
             string[] names = { "yangmei", "shichen", "hongjun", "tiandao", "pangu", "dadao", "hongmeng" };
             foreach (var name in names) Register(name);
 
-            Plugin.Log.LogInfo("[天道] 面具注册完成：" + string.Join(", ", new List<string>(Ids.Keys).ToArray()));
+            Plugin.Log.LogInfo("[天道] 面具注册完成：" + string.Join(", ", Ids.Keys));
         }
 
         private static void Register(string name)
@@ -412,7 +412,7 @@ namespace DaoTrinityBoss
 
             DaoModel model = new DaoModel { Mesh = mesh, MaterialNames = matNames };
             Cache[relativePath] = model;
-            Plugin.Log.LogInfo("[天道] 模型已加载 " + relativePath + " 顶点 " + outPos.Count + " 子网格 " + matIndexLists.Count + " (" + string.Join(",", matNames.ToArray()) + ")");
+            Plugin.Log.LogInfo("[天道] 模型已加载 " + relativePath + " 顶点 " + outPos.Count + " 子网格 " + matIndexLists.Count + " (" + string.Join(",", matNames) + ")");
             return model;
         }
 
