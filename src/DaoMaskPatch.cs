@@ -20,7 +20,7 @@ public static class DaoMaskPatch
     };
 
     /// <summary>
-    /// Both prefix arrays share the index f with ModelFiles and must stay the same length.
+    /// Both prefix arrays share the model index with ModelFiles and must stay the same length.
     /// </summary>
     private static readonly string[] FrontPrefix = { "pangu", "dadao", "hongmeng" };
     private static readonly string[] BodyPrefix = { "pangu", "dadao", "tiandao" };
@@ -46,11 +46,11 @@ public static class DaoMaskPatch
         for (int i = 0; i < parents.Count; i++)
         {
             // Models cycle by index, so five parents get models 0, 1, 2, 0, 1.
-            int f = i % ModelFiles.Length;
+            int modelIndex = i % ModelFiles.Length;
             Transform parent = parents[i];
             if (parent == null) continue;
 
-            DaoModel model = DaoObj.LoadModel(ModelFiles[f]);
+            DaoModel model = DaoObj.LoadModel(ModelFiles[modelIndex]);
             // The sprites are hidden only after a model loads, so a failed load leaves the old
             // mask visible.
             if (model == null) continue;
@@ -74,7 +74,7 @@ public static class DaoMaskPatch
 
             slot.AddComponent<MeshFilter>().sharedMesh = model.Mesh;
             MeshRenderer mr = slot.AddComponent<MeshRenderer>();
-            mr.sharedMaterials = DaoMaterials.Build(FrontPrefix[f], BodyPrefix[f], model.MaterialNames);
+            mr.sharedMaterials = DaoMaterials.Build(FrontPrefix[modelIndex], BodyPrefix[modelIndex], model.MaterialNames);
 
             Plugin.Log.LogInfo("[天道] 决战面具 " + i + " 已换成 3D 模型");
         }
