@@ -438,13 +438,9 @@ namespace UnityEngine
         public Color color { get; set; } = new Color(1f, 1f, 1f);
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public void SetTexture(string property, Texture value) => properties[property] = value;
         public void SetColor(string property, Color value) => properties[property] = value;
         public void SetFloat(string property, float value) => properties[property] = value;
-        public Texture GetTexture(string property) => properties.TryGetValue(property, out object value) ? value as Texture : null;
-        public Color GetColor(string property) => properties.TryGetValue(property, out object value) ? (Color)value : default;
-        public float GetFloat(string property) => properties.TryGetValue(property, out object value) ? (float)value : 0f;
     }
 
     public sealed class Mesh : Object
